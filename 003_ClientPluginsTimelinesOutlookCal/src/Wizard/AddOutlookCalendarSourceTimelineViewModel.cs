@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using Oblatix.ManicTime.Client.Views;
+using Oblatix.ManicTime.Common.Core;
+using Oblatix.ManicTime.Common.Localization;
+using Oblatix.ManicTime.Plugins;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Groups;
+using Oblatix.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.DayStartShifting;
+using Oblatix.ManicTime.Shared.Helpers;
+
+namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
+{
+    public class AddOutlookCalendarSourceTimelineViewModel : WizardModel<TimelineEditorWizardState>
+    {
+        private readonly ITimelineFactory timelineFactory;
+        private readonly ITimelineEntityFactory timelineEntityFactory;
+
+        private readonly GlobalAppSettings globalAppSettings;
+
+        private string updateInterval;
+        public string UpdateInterval
+        {
+            get => updateInterval;
+            set
+            {
+                if (updateInterval == value)
+                    return;
+                updateInterval = value;
+                OnPropertyChanged(nameof(UpdateInterval));
+            }
+        }
+
+        private string title;
+        public string Title
+        {
+            get => title;
+            set
+            {
+                if (title == value)
+                    return;
+                title = value;
+                OnPropertyChanged(nameof(Title));
+            }
+        }
+
+        private List<OutlookCalendarModelItem> outlookCalendars = null;
+        public List<OutlookCalendarModelItem> OutlookCalendars
+        {
+            get => outlookCalendars;
+            set
+            {
+                if (outlookCalendars == value)
+                    return;
+                outlookCalendars = value;
+                OnPropertyChanged(nameof(OutlookCalendars));
+            }
+        }
+
+        private bool connectionStatusVisible = false;
+        public bool ConnectionStatusVisible
+        {
+            get => connectionStatusVisible;
+            set
+            {
+                if (connectionStatusVisible == value)
+                    return;
+                connectionStatusVisible = value;
+                OnPropertyChanged(nameof(ConnectionStatusVisible));
+            }
+        }
+
+        private Exception error = null;
+        public Exception Error
+        {
+            get => error;
+            set
+            {
+                if (error == value)
+                    return;
+                error = value;
+                OnPropertyChanged(nameof(Error));
+            }
+        }
+
+        public bool MultipleCalendars => OutlookCalendars != null ? OutlookCalendars.Count > 1 : false;
+
+        private bool useCategories = false;
+        public bool UseCategories
+        {
+            get => useCategories;
+            set
+            {
+                if (useCategories == value)
+                    return;
+                useCategories = value;
+                OnPropertyChanged(nameof(UseCategories));
+            }
+        }
+
+        public AddOutlookCalendarSourceTimelineViewModel(
+            ITimelineFactory timelineFactory,
+            ITimelineEntityFactory timelineEntityFactory,
+            GlobalAppSettings globalAppSettings)
+        {
+            this.timelineFactory = timelineFactory;
+            this.timelineEntityFactory = timelineEntityFactory;
+            this.globalAppSettings = globalAppSettings;
+            Name = Translation.Current["Outlook calendar"];
+            Title = Translation.Current["Outlook calendar"];
+            UpdateInterval = "300";
+            HelpTopic = Oblatix.ManicTime.Common.WebTopics.HelpAddOutlookTimeline;
+            UseCategories = true;
+        }
+
+        public override void OnViewLoaded(bool isReloaded)
+        {
+            base.OnViewLoaded(isReloaded);
+
+            var allCalendarFolders = OutlookCalendarImporter.GetAllCalendarFolders();
+            
+            OutlookCalendars = allCalendarFolders.Select(item => new OutlookCalendarModelItem
+            {
+                OutlookCalendarFolder = item
+            }).ToList();
+
+            if (OutlookCalendars.Count() == 1)
+            {
+                OutlookCalendars[0].IsChecked = true;
+            }
+
+            if (State.EditedTimeline != null)
+            {
+                OutlookCalendars.Where(c => (State.EditedTimeline as OutlookCalendarTimeline).OutlookCalendars.Any(o => o.OutlookCalendarId == c.OutlookCalendarFolder.Id)).Each(c => c.IsChecked = true);
+
+                Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? Translation.Current["Outlook calendar"] : State.EditedTimeline.DisplayName;
+                UpdateInterval = State.EditedTimeline.UpdateInterval.TotalSeconds.ToString();
+                UseCategories = (State.EditedTimeline as OutlookCalendarTimeline).UseCategories;
+            }
+            
+
+            OnPropertyChanged(string.Empty);
+        }
+
+        private Color GetColor(string calendarId)
+        {
+            if (State.EditedTimeline != null)
+            {
+                var existingCalendarColor = ((OutlookCalendarTimeline)State.EditedTimeline).OutlookCalendars.SingleOrDefault(o => o.OutlookCalendarId == calendarId);
+                if (existingCalendarColor != null)
+                {
+                    return existingCalendarColor.Color;
+                }
+            }
+
+            return ColorHelper.RgbValuesToColor(50, 83, 157);
+        }
+
+        public override Task<bool> CanMoveToNextPage()
+        {
+            return Task.Run(() => Application.Current.Dispatcher.Invoke(() => ValidateAndAddTimeline()));
+        }
+
+        private bool ValidateAndAddTimeline()
+        {
+            if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out _))
+                UpdateInterval = "300";
+
+            if (TryAddTimeline())
+                return true;
+
+            ConnectionStatusVisible = true;
+            return false;
+        }
+        
+        private bool TryAddTimeline()
+        {
+            try
+            {
+                var outlookCalendars = OutlookCalendars.Where(item => item.IsChecked).Select(obj =>
+                   new OutlookCalendar
+                   {
+                       Name = obj.OutlookCalendarFolder.Name,
+                       OutlookCalendarId = obj.OutlookCalendarFolder.Id,
+                       Color = GetColor(obj.OutlookCalendarFolder.Id)
+                   }).ToList();
+
+                if (outlookCalendars.Count() == 0)
+                {
+                    return false;
+                }
+
+                var newTimeline = State.EditedTimeline == null
+                    ? (OutlookCalendarTimeline)timelineFactory.Create("Outlook calendar", "Outlook calendar")
+                    : (OutlookCalendarTimeline)State.EditedTimeline;
+                if (State.EditedTimeline == null)
+                    newTimeline.SourceTypeName = "Outlook calendar";
+                newTimeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current["Outlook calendar"] : Title;
+                newTimeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 300 : int.Parse(UpdateInterval));
+
+                newTimeline.SourceAddress = "";
+
+                if (State.EditedTimeline == null)
+                {
+                    OutlookCalendarImporter.GetEvents(outlookCalendars, UseCategories,
+                        () => timelineEntityFactory.Create<Group>(newTimeline),
+                        () => timelineEntityFactory.Create<Activity>(newTimeline),
+                        Clock.Now.Invoke().Date, Clock.Now.Invoke().AddDays(0).Date,
+                        globalAppSettings.GetSnapshot().GetDayStartShift());
+
+                    newTimeline.UseCategories = UseCategories;
+                    newTimeline.OutlookCalendars = outlookCalendars;
+                    State.AddTimeline(newTimeline);
+                }
+                else
+                {
+                    State.UpdateTimeline(newTimeline);
+                }
+
+            }
+            catch (Exception e)
+            {
+                Error = e;
+                return false;
+            }
+
+            return true;
+        }
+
+        public override WizardModel<TimelineEditorWizardState> GetNextPage()
+        {
+            return null;
+        }
+
+        public override bool IsLastPage => true;
+    }
+}

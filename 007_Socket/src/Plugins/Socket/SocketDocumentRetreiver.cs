@@ -1,0 +1,17 @@
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+namespace Plugins.Socket;
+
+public class SocketDocumentRetreiver : IDocumentRetreiver
+{
+    private DocumentSocketServer socket;
+    public SocketDocumentRetreiver()
+    {
+        socket = new DocumentSocketServer();
+    }
+
+    public DocumentInfo GetDocument(ApplicationInfo application)
+    {
+        return DocumentSocketServer.GetDocument(application.ProcessName, application.ProcessId);
+    }
+}
