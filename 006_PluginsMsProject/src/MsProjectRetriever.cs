@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
-using Oblatix.ManicTime.Common.Win32.COM;
+using Finkit.ManicTime.Common.Win32.COM;
 
 namespace Plugins.MsProject
 {
@@ -17,6 +17,8 @@ namespace Plugins.MsProject
             var ret = string.Equals(application.ProcessName, "winproj", StringComparison.OrdinalIgnoreCase);
             return ret;
         }
+
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application) => GetDocumentInfoInternal();
 
         DocumentInfo GetDocumentInfoInternal()
         {

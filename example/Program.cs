@@ -1,0 +1,1 @@
+return Example.Commands.Run(args, Console.Out);
