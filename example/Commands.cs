@@ -8,16 +8,36 @@ namespace Example;
 /// <summary>The example's commands; each prints one line per item.</summary>
 public static class Commands
 {
-    public const string Usage = "usage: plugins | document <process> <window title> [process id] | status <process> <process id>";
+    public const string Usage = "usage: [--data <folder>] [--set name=value ...] plugins | document <process> <window title> [process id] | status <process> <process id>";
 
     public static int Run(string[] args, TextWriter output)
     {
+        var dataRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PluginsExample");
+        var settings = new Dictionary<string, string>();
+        var rest = new List<string>();
+        for (var i = 0; i < args.Length; i++)
+        {
+            if (args[i] == "--data" && i + 1 < args.Length)
+            {
+                dataRoot = args[++i];
+            }
+            else if (args[i] == "--set" && i + 1 < args.Length && args[i + 1].Contains('='))
+            {
+                var setting = args[++i].Split('=', 2);
+                settings[setting[0]] = setting[1];
+            }
+            else
+            {
+                rest.Add(args[i]);
+            }
+        }
+        args = rest.ToArray();
         if (args.Length == 0)
         {
             output.WriteLine(Usage);
             return 2;
         }
-        var host = new PluginHost();
+        var host = new PluginHost(dataRoot, settings);
         if (args[0] == "plugins")
         {
             host.Report.ForEach(output.WriteLine);
@@ -31,7 +51,7 @@ public static class Commands
             }
             return 0;
         }
-        host.Report.Where(line => line.Contains(": not loaded: ")).ToList().ForEach(output.WriteLine);
+        host.Report.Where(line => !line.EndsWith(": loaded")).ToList().ForEach(output.WriteLine);
         switch (args)
         {
             case ["document", var process, var title, ..]:

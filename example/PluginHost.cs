@@ -1,4 +1,7 @@
 using System.Reflection;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -6,12 +9,14 @@ namespace Example;
 
 /// <summary>
 /// Does the host program's part: runs each part's service configurators on one service collection
-/// and keeps, per part, whether it loaded or the error that stopped it.
+/// beside the host stand-in's services, then creates each part's [Plugin] classes, and keeps, per
+/// part, whether it loaded or the error that stopped it.
 /// </summary>
 public sealed class PluginHost
 {
     public static readonly string[] Parts =
     {
+        "Plugins.CustomTitle",
         "Plugins.FileExplorer",
         "Plugins.MsProject",
         "Plugins.Socket",
@@ -19,38 +24,76 @@ public sealed class PluginHost
 
     public IServiceProvider Services { get; }
 
-    /// <summary>One line per part: "name: loaded" or "name: not loaded: reason".</summary>
+    /// <summary>One line per part: "name: loaded" or why not.</summary>
     public List<string> Report { get; } = new();
 
-    public PluginHost()
+    public PluginHost(string dataRoot, IReadOnlyDictionary<string, string> settings)
     {
         var services = new ServiceCollection();
-        var loaded = new List<string>();
-        foreach (var part in Parts)
+        services.AddSingleton(new GlobalAppSettings(dataRoot, settings));
+
+        var status = new string[Parts.Length];
+        var contexts = new PluginContext[Parts.Length];
+        var assemblies = new Assembly[Parts.Length];
+        var empty = new ServiceCollection().BuildServiceProvider();
+        for (var i = 0; i < Parts.Length; i++)
         {
             try
             {
-                var assembly = Assembly.Load(part);
-                var empty = new ServiceCollection().BuildServiceProvider();
-                foreach (var type in assembly.GetTypes().Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
+                assemblies[i] = Assembly.Load(Parts[i]);
+                contexts[i] = new PluginContext
                 {
-                    var configurator = (IServiceConfigurator)ActivatorUtilities.CreateInstance(empty, type);
+                    AssemblyDir = Path.GetDirectoryName(assemblies[i].Location),
+                    ContentDir = Path.Combine(dataRoot, Parts[i]),
+                    Spec = Parts[i],
+                };
+                foreach (var type in assemblies[i].GetTypes().Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
+                {
+                    var configurator = (IServiceConfigurator)ActivatorUtilities.CreateInstance(new PartServices(empty, contexts[i]), type);
                     configurator.ConfigureServices(services);
                 }
-                loaded.Add(part);
+                status[i] = "loaded";
             }
             catch (Exception exception)
             {
-                Report.Add($"{part}: not loaded: {Describe(exception)}");
+                status[i] = $"not loaded: {Describe(exception)}";
             }
         }
+
         Services = services.BuildServiceProvider();
-        Report.InsertRange(0, loaded.Select(part => $"{part}: loaded"));
+        for (var i = 0; i < Parts.Length; i++)
+        {
+            if (status[i] != "loaded")
+            {
+                continue;
+            }
+            foreach (var type in assemblies[i].GetTypes().Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
+            {
+                try
+                {
+                    ActivatorUtilities.CreateInstance(new PartServices(Services, contexts[i]), type);
+                }
+                catch (Exception exception)
+                {
+                    status[i] = $"services registered, but {type.Name} not created: {Describe(exception)}";
+                }
+            }
+        }
+        Report.AddRange(Parts.Select((part, i) => $"{part}: {status[i]}"));
     }
 
     public static string Describe(Exception exception)
     {
         var inner = exception.GetBaseException();
         return $"{inner.GetType().Name}: {inner.Message}";
+    }
+
+    /// <summary>The services as one part sees them: with its own PluginContext.</summary>
+    private sealed class PartServices(IServiceProvider services, PluginContext context) : IServiceProvider
+    {
+        public object GetService(Type serviceType) =>
+            serviceType == typeof(PluginContext) ? context
+            : serviceType == typeof(IServiceProviderIsService) ? null
+            : services.GetService(serviceType);
     }
 }

@@ -10,7 +10,7 @@ public class DocumentTrackingTests
     internal static string[] Run(params string[] args)
     {
         var output = new StringWriter();
-        Commands.Run(args, output);
+        Commands.Run(new[] { "--data", Directory.CreateTempSubdirectory().FullName }.Concat(args).ToArray(), output);
         return output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
     }
 
@@ -24,6 +24,8 @@ public class DocumentTrackingTests
         Assert.Contains("Plugins.Socket: not loaded: NotSupportedException: The packed data is not part of this source.", lines);
         Assert.Contains("document retriever 0: Plugins.FileExplorer.FileExplorerRetriever", lines);
         Assert.Contains("document retriever 0: Plugins.MsProject.MsProjectRetriever", lines);
+        Assert.Contains("Plugins.CustomTitle: services registered, but CustomTitlePlugin not created: NotSupportedException: The packed data is not part of this source.", lines);
+        Assert.Equal("document retriever 11: Plugins.CustomTitle.CustomTitleRetreiver", lines.Last(line => line.StartsWith("document retriever")));
     }
 
     [Fact]
@@ -31,6 +33,15 @@ public class DocumentTrackingTests
     {
         Assert.Contains(@"FileExplorerRetriever: document C:\Users\ann\Documents | group C:\Users\ann\Documents | type folder",
             Run("document", "explorer", @"C:\Users\ann\Documents"));
+    }
+
+    [Fact]
+    public void DocumentCommandReportsTheHiddenRulesFileNameAndGoesOn()
+    {
+        var lines = Run("document", "notepad", "a.txt - Notepad");
+
+        Assert.Contains("CustomTitleRetreiver: error: NotSupportedException: The packed data is not part of this source.", lines);
+        Assert.Equal("no document", lines.Last());
     }
 
     [Theory]
