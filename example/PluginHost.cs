@@ -1,4 +1,9 @@
 using System.Reflection;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Client.Views.Timelines;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
@@ -16,6 +21,7 @@ public sealed class PluginHost
 {
     public static readonly string[] Parts =
     {
+        "ClientPlugins.Timelines.OutlookCalendar",
         "Plugins.CustomTitle",
         "Plugins.FileExplorer",
         "Plugins.MsProject",
@@ -24,6 +30,10 @@ public sealed class PluginHost
 
     public IServiceProvider Services { get; }
 
+    public TimelineEntityFactory Timelines { get; } = new();
+
+    public SourceTypeRegistry SourceTypes { get; } = new();
+
     /// <summary>One line per part: "name: loaded" or why not.</summary>
     public List<string> Report { get; } = new();
 
@@ -31,6 +41,12 @@ public sealed class PluginHost
     {
         var services = new ServiceCollection();
         services.AddSingleton(new GlobalAppSettings(dataRoot, settings));
+        services.AddSingleton<ITimelineTypeRegistry>(Timelines);
+        services.AddSingleton<ITimelineFactory>(Timelines);
+        services.AddSingleton<ITimelineEntityFactory>(Timelines);
+        services.AddSingleton<ISourceTypeRegistry>(SourceTypes);
+        services.AddSingleton<ITranslator, Translator>();
+        services.AddSingleton<ITimelineEditorViewFactory, TimelineEditorViewFactory>();
 
         var status = new string[Parts.Length];
         var contexts = new PluginContext[Parts.Length];
@@ -47,7 +63,7 @@ public sealed class PluginHost
                     ContentDir = Path.Combine(dataRoot, Parts[i]),
                     Spec = Parts[i],
                 };
-                foreach (var type in assemblies[i].GetTypes().Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
+                foreach (var type in LoadableTypes(assemblies[i]).Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
                 {
                     var configurator = (IServiceConfigurator)ActivatorUtilities.CreateInstance(new PartServices(empty, contexts[i]), type);
                     configurator.ConfigureServices(services);
@@ -67,7 +83,7 @@ public sealed class PluginHost
             {
                 continue;
             }
-            foreach (var type in assemblies[i].GetTypes().Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
+            foreach (var type in LoadableTypes(assemblies[i]).Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
             {
                 try
                 {
@@ -80,6 +96,19 @@ public sealed class PluginHost
             }
         }
         Report.AddRange(Parts.Select((part, i) => $"{part}: {status[i]}"));
+    }
+
+    // The WPF-side types of a part cannot be loaded on a machine without WPF; the others can.
+    private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException exception)
+        {
+            return exception.Types.Where(type => type != null);
+        }
     }
 
     public static string Describe(Exception exception)

@@ -22,7 +22,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         }
 
         /// <summary>
-        /// Walks days from startDate down to endDate inclusive; if startDate is below endDate
+        /// Walks days from endDate down to startDate inclusive; if startDate is after endDate
         /// nothing is returned.
         /// </summary>
         public IEnumerable<Activity> Enumerate(Finkit.ManicTime.Plugins.Timelines.Timeline timeline, int startDate, int endDate, string query, bool matchAll)
@@ -34,8 +34,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             // We need to adopt to day start which may have hour/minute granularity
             var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
 
-            // We have to load adopted startDate-1 day due to the shifting so we keep loading into the past
-            for (; startDate >= endDate; startDate--)
+            for (var date = endDate; date >= startDate; date--)
             {
                 // Each pass covers one shifted day, from this day's shifted start to the next
                 // day's shifted start, so a shift of a few hours never drops or doubles an
@@ -43,8 +42,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 var events = OutlookCalendarImporter.GetEvents(typedTimeline.OutlookCalendars, typedTimeline.UseCategories,
                     () => _timelineEntityFactory.Create<Group>(typedTimeline),
                     () => _timelineEntityFactory.Create<Activity>(typedTimeline),
-                    startDate.AsStartDateTime(dayStartShift),
-                    (startDate + 1).AsStartDateTime(dayStartShift),
+                    date.AsStartDateTime(dayStartShift),
+                    (date + 1).AsStartDateTime(dayStartShift),
                     dayStartShift);
 
                 // Newest first within a day, matching the backward walk over days, so results come

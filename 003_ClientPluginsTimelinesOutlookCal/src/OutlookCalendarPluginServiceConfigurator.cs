@@ -6,8 +6,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar;
 public class OutlookCalendarPluginServiceConfigurator : IServiceConfigurator
 {
     /// <summary>
-    /// Both services are singletons, so one loader and one fetcher are shared for the whole
-    /// application.
+    /// All three services are singletons, so one loader, one fetcher and one add-timeline page
+    /// are shared for the whole application.
     /// </summary>
     public void ConfigureServices(
         IServiceCollection services)
@@ -16,5 +16,7 @@ public class OutlookCalendarPluginServiceConfigurator : IServiceConfigurator
             .AddSingleton<OutlookCalendarDayViewLoader>();
         services
             .AddSingleton<OutlookCalendarActivityFetcher>();
+        services
+            .AddSingleton<Wizard.AddOutlookCalendarSourceTimelineWizardPage>();
     }
 }

@@ -1,4 +1,6 @@
 // Stand-in for the host program's I/O helper.
+using System.IO;
+
 namespace Finkit.ManicTime.Shared.Helpers;
 
 public static class IOHelper

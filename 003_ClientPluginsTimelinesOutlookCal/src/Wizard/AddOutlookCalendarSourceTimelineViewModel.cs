@@ -3,16 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common.Core;
-using Oblatix.ManicTime.Common.Localization;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Groups;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.DayStartShifting;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.Helpers;
 
 namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 {
@@ -114,7 +114,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             Name = Translation.Current["Outlook calendar"];
             Title = Translation.Current["Outlook calendar"];
             UpdateInterval = "300";
-            HelpTopic = Oblatix.ManicTime.Common.WebTopics.HelpAddOutlookTimeline;
+            HelpTopic = Finkit.ManicTime.Common.WebTopics.HelpAddOutlookTimeline;
             UseCategories = true;
         }
 
@@ -147,7 +147,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             OnPropertyChanged(string.Empty);
         }
 
-        private Color GetColor(string calendarId)
+        private int GetColor(string calendarId)
         {
             if (State.EditedTimeline != null)
             {
@@ -196,10 +196,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 }
 
                 var newTimeline = State.EditedTimeline == null
-                    ? (OutlookCalendarTimeline)timelineFactory.Create("Outlook calendar", "Outlook calendar")
+                    ? (OutlookCalendarTimeline)timelineFactory.Create(OutlookCalendarPlugin.TimelineTypeName, OutlookCalendarPlugin.SourceTypeName)
                     : (OutlookCalendarTimeline)State.EditedTimeline;
                 if (State.EditedTimeline == null)
-                    newTimeline.SourceTypeName = "Outlook calendar";
+                    newTimeline.SourceTypeName = OutlookCalendarPlugin.SourceTypeName;
                 newTimeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current["Outlook calendar"] : Title;
                 newTimeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 300 : int.Parse(UpdateInterval));
 

@@ -1,16 +1,16 @@
 using System;
 using System.Windows;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Client.Views.Timelines;
-using Oblatix.ManicTime.Common.Core;
-using Oblatix.ManicTime.Common.Localization;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Client.Views.Timelines;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.AppSettings;
 
 namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 {
-    public class AddOutlookCalendarSourceTimelineWizardPage : Oblatix.ManicTime.Client.Views.Timelines.ITimelineSourceTypeWizardPage
+    public class AddOutlookCalendarSourceTimelineWizardPage : Finkit.ManicTime.Client.Views.Timelines.ITimelineSourceTypeWizardPage
     {
         private readonly ITimelineEditorViewFactory timelineEditorViewFactory;
         private readonly ITimelineFactory timelineFactory;
@@ -33,7 +33,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
         public Timeline Timeline { get; set; }
 
-        public string SourceTypeName => "Outlook calendar";
+        public string SourceTypeName => OutlookCalendarPlugin.SourceTypeName;
 
         public string Name => Translation.Current["Outlook calendar"];
         
