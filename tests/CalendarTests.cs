@@ -6,7 +6,7 @@ namespace Tests;
 
 public class OutlookCalendarTests
 {
-    private const string Outlook = "ManicTime/OutlookCalendar";
+    private const string Outlook = OutlookCalendarPlugin.TimelineTypeName;
     private const string Calendars = "OutlookCalendars=[{\"Name\":\"Work\",\"Color\":255}]";
 
     [Fact]

@@ -7,6 +7,7 @@ using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Client.Views.Timelines;
 
 namespace Finkit.ManicTime.Plugins.Timelines
 {
@@ -132,7 +133,7 @@ namespace Finkit.ManicTime.Plugins
 
         public void RegisterSourceType(SourceType sourceType) => SourceTypes[sourceType.Name] = sourceType;
 
-        public void RegisterAddTimelinePage(Finkit.ManicTime.Client.Views.Timelines.ITimelineSourceTypeWizardPage page) =>
+        public void RegisterAddTimelinePage(ITimelineSourceTypeWizardPage page) =>
             AddTimelinePages[page.SourceTypeName] = page;
     }
 
@@ -146,7 +147,7 @@ namespace Finkit.ManicTime.Plugins
         void RegisterDayViewLoader(string timelineTypeName, IDayViewLoader loader);
         void RegisterActivityFetcher(string timelineTypeName, IActivityFetcher fetcher);
         void RegisterSourceType(SourceType sourceType);
-        void RegisterAddTimelinePage(Finkit.ManicTime.Client.Views.Timelines.ITimelineSourceTypeWizardPage page);
+        void RegisterAddTimelinePage(ITimelineSourceTypeWizardPage page);
     }
 
     public class SourceType
