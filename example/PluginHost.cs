@@ -21,6 +21,7 @@ public sealed class PluginHost
 {
     public static readonly string[] Parts =
     {
+        "ClientPlugins.Timelines.GoogleCalendar",
         "ClientPlugins.Timelines.OutlookCalendar",
         "Plugins.CustomTitle",
         "Plugins.FileExplorer",
@@ -117,12 +118,20 @@ public sealed class PluginHost
         return $"{inner.GetType().Name}: {inner.Message}";
     }
 
-    /// <summary>The services as one part sees them: with its own PluginContext.</summary>
+    /// <summary>
+    /// The services as one part sees them: with its own PluginContext, and a factory for each
+    /// Func&lt;T&gt; asked for, as the host's container gives.
+    /// </summary>
     private sealed class PartServices(IServiceProvider services, PluginContext context) : IServiceProvider
     {
         public object GetService(Type serviceType) =>
             serviceType == typeof(PluginContext) ? context
             : serviceType == typeof(IServiceProviderIsService) ? null
+            : serviceType.IsGenericType && serviceType.GetGenericTypeDefinition() == typeof(Func<>)
+                ? typeof(PartServices).GetMethod(nameof(Factory), BindingFlags.NonPublic | BindingFlags.Static)
+                    .MakeGenericMethod(serviceType.GenericTypeArguments).Invoke(null, new object[] { services })
             : services.GetService(serviceType);
+
+        private static Func<T> Factory<T>(IServiceProvider services) => () => services.GetRequiredService<T>();
     }
 }

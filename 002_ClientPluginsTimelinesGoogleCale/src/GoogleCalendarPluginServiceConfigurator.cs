@@ -23,5 +23,8 @@ public class GoogleCalendarPluginServiceConfigurator : IServiceConfigurator
         // All registrations are singletons; the loader and importer therefore hold their
         // dependencies for the plugin's lifetime.
         services.AddSingleton<GoogleCalendarImporter>();
+        // Transient, so each wizard opening gets a fresh view model through the factory passed
+        // to the plugin.
+        services.AddTransient<Wizard.AddGoogleCalendarTimelineViewModel>();
     }
 }

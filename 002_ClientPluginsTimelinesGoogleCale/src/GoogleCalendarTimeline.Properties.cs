@@ -1,4 +1,3 @@
-using Finkit.ManicTime.Common.ObjectModel;
 using Finkit.ManicTime.Plugins.Timelines;
 using System.Collections.Generic;
 

@@ -1,6 +1,3 @@
-using Finkit.ManicTime.Common.ObjectModel;
-using Finkit.ManicTime.Models.TimeAllocation;
-using Finkit.ManicTime.Models.TimelineData.RawData;
 using Finkit.ManicTime.Plugins.Timelines;
 using System;
 

@@ -12,6 +12,15 @@ namespace Finkit.ManicTime.Shared.Helpers
         public static int RgbValuesToColor(int red, int green, int blue) => (red << 16) | (green << 8) | blue;
     }
 
+    public static class ColorTextExtensions
+    {
+        /// <summary>"#rrggbb" as the host's RGB colour.</summary>
+        public static int ToRgb(this string color) => Convert.ToInt32(color.TrimStart('#'), 16) & 0xFFFFFF;
+
+        /// <summary>"#rrggbb" as an opaque ARGB int.</summary>
+        public static int ToArgb(this string color) => unchecked((int)0xFF000000) | color.ToRgb();
+    }
+
     public static class RandomColorGenerator
     {
         /// <summary>A colour computed from the text: the same text, the same colour.</summary>
@@ -82,6 +91,18 @@ namespace Finkit.ManicTime.Common
 
 namespace Finkit.ManicTime.Common.Localization
 {
+    /// <summary>Texts the host shows; each is its own translation key.</summary>
+    public static class NewStringsV15
+    {
+        public static class Exceptions
+        {
+            public static class Generic
+            {
+                public static string AtLeastOneCalendarMustBeChecked => Translation.Current["At least one calendar must be checked."];
+            }
+        }
+    }
+
     /// <summary>Holds no texts: each key is its own text.</summary>
     public class Translation
     {

@@ -126,6 +126,7 @@ namespace Finkit.ManicTime.Plugins
         public Dictionary<string, IDayViewLoader> DayViewLoaders { get; } = new();
         public Dictionary<string, IActivityFetcher> ActivityFetchers { get; } = new();
         public Dictionary<string, object> AddTimelinePages { get; } = new();
+        public Dictionary<string, Func<object>> AddTimelineViewModelFactories { get; } = new();
 
         public void RegisterDayViewLoader(string timelineTypeName, IDayViewLoader loader) => DayViewLoaders[timelineTypeName] = loader;
 
@@ -135,6 +136,9 @@ namespace Finkit.ManicTime.Plugins
 
         public void RegisterAddTimelinePage(ITimelineSourceTypeWizardPage page) =>
             AddTimelinePages[page.SourceTypeName] = page;
+
+        public void RegisterAddTimelineViewModelFactory<T>(string timelineTypeName, Func<T> createViewModel) where T : class =>
+            AddTimelineViewModelFactories[timelineTypeName] = createViewModel;
     }
 
     public interface ITimelineEntityFactory
@@ -148,6 +152,7 @@ namespace Finkit.ManicTime.Plugins
         void RegisterActivityFetcher(string timelineTypeName, IActivityFetcher fetcher);
         void RegisterSourceType(SourceType sourceType);
         void RegisterAddTimelinePage(ITimelineSourceTypeWizardPage page);
+        void RegisterAddTimelineViewModelFactory<T>(string timelineTypeName, Func<T> createViewModel) where T : class;
     }
 
     public class SourceType

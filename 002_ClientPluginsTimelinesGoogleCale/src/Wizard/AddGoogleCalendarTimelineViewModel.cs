@@ -248,7 +248,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             var timeline = isEditMode
                 ? (GoogleCalendarTimeline) State.EditedTimeline
                 : (GoogleCalendarTimeline) timelineFactory.Create(
-                    GoogleCalendarService.TimelineSourceTypeName,
+                    GoogleCalendarPlugin.TimelineTypeName,
                     string.Empty);
 
             if (!isEditMode)
@@ -256,7 +256,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 // The key must match timelineTempKey, under which the credential was stored, so
                 // the saved timeline finds it later.
                 timeline.TimelineKey = timelineTempKey;
-                timeline.SourceTypeName = GoogleCalendarService.TimelineSourceTypeName;
+                timeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
                 timeline.SourceAddress = string.Empty;
             }
 

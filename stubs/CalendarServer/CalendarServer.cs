@@ -1,0 +1,69 @@
+// Stand-in for the calendar servers: one ASP.NET Core program that answers, from a JSON data file,
+// the requests that the calendar parts send. Each answer is computed from the data and the request.
+using System.Text.Json.Nodes;
+
+public static class CalendarServer
+{
+    public static WebApplication Build(string[] args)
+    {
+        var builder = WebApplication.CreateBuilder(args);
+        builder.Logging.ClearProviders();
+        var data = JsonNode.Parse(File.ReadAllText(builder.Configuration["data"] ?? throw new ArgumentException("--data <file> is required")));
+        var app = builder.Build();
+
+        // Every request is logged with what it was authorized with; one without a bearer token is refused.
+        app.Use(async (context, next) =>
+        {
+            var authorization = context.Request.Headers.Authorization.ToString();
+            Console.WriteLine($"{context.Request.Method} {context.Request.Path}{context.Request.QueryString} authorization: {authorization}");
+            if (!authorization.StartsWith("Bearer ") || authorization.Length <= "Bearer ".Length)
+            {
+                context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                return;
+            }
+            await next();
+        });
+
+        MapGoogle(app, data["google"]);
+        return app;
+    }
+
+    private static void MapGoogle(WebApplication app, JsonNode google)
+    {
+        var calendars = google?["calendars"]?.AsArray() ?? new JsonArray();
+        app.MapGet("/calendar/v3/colors", () => new JsonObject { ["calendar"] = google?["colors"]?.DeepClone() });
+        app.MapGet("/calendar/v3/users/me/calendarList", () => new JsonObject
+        {
+            ["items"] = new JsonArray(calendars.Select(calendar =>
+            {
+                var entry = calendar.DeepClone().AsObject();
+                entry.Remove("events");
+                return (JsonNode)entry;
+            }).ToArray())
+        });
+        app.MapGet("/calendar/v3/calendars/{calendarId}/events", (string calendarId, DateTimeOffset? timeMin, DateTimeOffset? timeMax) =>
+        {
+            var calendar = calendars.FirstOrDefault(c => (string)c["id"] == calendarId);
+            if (calendar == null)
+            {
+                return Results.NotFound();
+            }
+            var zone = TimeZoneInfo.FindSystemTimeZoneById((string)calendar["timeZone"] ?? "UTC");
+            var events = (calendar["events"]?.AsArray() ?? new JsonArray())
+                .Where(e => (timeMin == null || GoogleTime(e["end"], zone) > timeMin) && (timeMax == null || GoogleTime(e["start"], zone) < timeMax))
+                .Select(e => e.DeepClone());
+            return Results.Json(new JsonObject { ["items"] = new JsonArray(events.ToArray()) });
+        });
+    }
+
+    /// <summary>A Google event time: its dateTime, or for an all-day event its date's midnight in the calendar's zone.</summary>
+    private static DateTimeOffset GoogleTime(JsonNode time, TimeZoneInfo zone)
+    {
+        if (time?["dateTime"] != null)
+        {
+            return DateTimeOffset.Parse((string)time["dateTime"]);
+        }
+        var midnight = DateTime.Parse((string)time["date"]);
+        return new DateTimeOffset(midnight, zone.GetUtcOffset(midnight));
+    }
+}
