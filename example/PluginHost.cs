@@ -1,7 +1,9 @@
 using System.Reflection;
+using Finkit.ManicTime.Client.Timelines.Messaging;
 using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Client.Views.Timelines;
 using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
@@ -21,6 +23,7 @@ public sealed class PluginHost
 {
     public static readonly string[] Parts =
     {
+        "ClientPlugins.Timelines.ExchangeCalendar",
         "ClientPlugins.Timelines.GoogleCalendar",
         "ClientPlugins.Timelines.OutlookCalendar",
         "Plugins.CustomTitle",
@@ -48,6 +51,8 @@ public sealed class PluginHost
         services.AddSingleton<ISourceTypeRegistry>(SourceTypes);
         services.AddSingleton<ITranslator, Translator>();
         services.AddSingleton<ITimelineEditorViewFactory, TimelineEditorViewFactory>();
+        services.AddSingleton<IPE>();
+        services.AddSingleton<TimelinesMessageClient>();
 
         var status = new string[Parts.Length];
         var contexts = new PluginContext[Parts.Length];

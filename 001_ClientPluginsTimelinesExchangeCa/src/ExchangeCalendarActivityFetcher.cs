@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Common;
@@ -6,6 +7,7 @@ using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 
@@ -31,25 +33,29 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAll)
         {
-            
-            // The service is queried with the same Unix-timestamp range the caller passes; query
-            // and matchAll are not applied, so every event in the range is returned.
-            foreach (var calendarEvent in office365CalenderService.LoadActivitiesFromOffice365(credentials, startDate, endDate))
+            var typedTimeline = (ExchangeCalendarTimeline)timeline;
+            // The token the timeline stores is handed to the shared credentials, as the day view
+            // loader does, so a valid token is used without a new sign-in.
+            if (typedTimeline.AccessToken != null)
+                credentials.SetGlobalCredentialsFromTimelineOptions(typedTimeline);
+
+            var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
+            // Walks from endDate down to startDate inclusive, one shifted day at a time; query and
+            // matchAll are not applied, so every event of each day is returned.
+            for (var date = endDate; date >= startDate; date--)
             {
-                var activity = timelineEntityFactory.Create<Activity>(timeline);
-                // Value is read without a check, so an event without a start or end offset throws
-                // here and ends the enumeration.
-                activity.StartTime = calendarEvent.StartTimeOffset.Value;
-                activity.EndTime =  calendarEvent.EndTimeOffset.Value;
-                activity.Group = timelineEntityFactory.Create<Group>(timeline);
-                activity.Group.Name = calendarEvent.Organizer.EmailAddress.Name;
-                activity.Group.Details = calendarEvent.Organizer.EmailAddress.Address;
-                // Every group gets the first colour of the wizard palette, so all organizers share
-                // one colour.
-                activity.Group.Color = ClientPlugins.Timelines.ExchangeCalendar.Wizard.AddExchangeCalendarSourceTimelineViewModel.colorByName[0];
-                // Description is "[organizer name] subject", e.g. "[Ann Lee] Weekly sync".
-                activity.Description = "[" + calendarEvent.Organizer.EmailAddress.Name+"] " + calendarEvent.Subject;
-                yield return activity;
+                var activities = ExchangeCalendarImporter.GetEvents(typedTimeline,
+                    () => timelineEntityFactory.Create<Group>(timeline),
+                    () => timelineEntityFactory.Create<Activity>(timeline),
+                    date.AsStartDateTime(dayStartShift),
+                    (date + 1).AsStartDateTime(dayStartShift),
+                    office365CalenderService, iIpe.Decrypt, dayStartShift);
+
+                // Latest-ending first within a day; with the backward walk, across the whole range.
+                foreach (var activity in activities.OrderByDescending(a => a.EndTime))
+                {
+                    yield return activity;
+                }
             }
         }
 

@@ -1,5 +1,4 @@
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
-using Finkit.ManicTime.Client.Views.ActivityView;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins.Activities;
@@ -7,10 +6,8 @@ using Finkit.ManicTime.Plugins.Folders;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.Caching;
+using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Helpers;
-using Finkit.ManicTime.Shared.Time;
-using Finkit.Shared.Common;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -55,22 +52,18 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     timelinesWithTimestamps.Keys.ForEach(timeline => results.Add(timeline, null));
 
                     var activities = new List<Activity>();
-                    // Local times are converted to Unix timestamps, the same units the activity
-                    // fetcher receives.
-                    foreach (var calendarEvent in office365CalenderService.LoadActivitiesFromOffice365(credentials, fromLocalTime.ToUnixTimestamp(), toLocalTime.ToUnixTimestamp()))
-                    {
-                        // All activities are attached to the first requested timeline only;
-                        // FirstOrDefault is null when no timelines were passed.
-                        var activity = timelineEntityFactory.Create<Activity>(results.Keys.FirstOrDefault());
-                        activity.StartTime = calendarEvent.StartTimeOffset.Value;
-                        activity.EndTime = calendarEvent.EndTimeOffset.Value;
-                        activity.Group = timelineEntityFactory.Create<Group>(results.Keys.FirstOrDefault());
-                        activity.Group.Name = calendarEvent.Organizer.EmailAddress.Name;
-                        activity.Group.Details = calendarEvent.Organizer.EmailAddress.Address;
-                        activity.Group.Color = ClientPlugins.Timelines.ExchangeCalendar.Wizard.AddExchangeCalendarSourceTimelineViewModel.colorByName[0];
-                        activity.Description = "[" + calendarEvent.Organizer.EmailAddress.Name + "] " + calendarEvent.Subject;
-                        activities.Add(activity);
-                    }
+                    // Only the first requested timeline is imported; FirstOrDefault is null when
+                    // no timelines were passed.
+                    var firstTimeline = (ExchangeCalendarTimeline)results.Keys.FirstOrDefault();
+                    // The token the timeline stores is handed to the shared credentials, so a valid
+                    // token is used without a new sign-in.
+                    if (firstTimeline?.AccessToken != null)
+                        credentials.SetGlobalCredentialsFromTimelineOptions(firstTimeline);
+                    activities.AddRange(ExchangeCalendarImporter.GetEvents(firstTimeline,
+                        () => timelineEntityFactory.Create<Group>(firstTimeline),
+                        () => timelineEntityFactory.Create<Activity>(firstTimeline),
+                        fromLocalTime, toLocalTime, office365CalenderService, iIpe.Decrypt,
+                        globalAppSettings.GetSnapshot().GetDayStartShift()));
                     // The loaded activities go only to the first timeline; the others receive the
                     // empty result below.
                     if (activities.Count > 0)
@@ -89,8 +82,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 }
                 catch (Exception ex)
                 {
-                    // Any failure, including a missing event offset or organizer, is reported
-                    // through the callback instead of escaping the worker thread.
+                    // Any failure of the import is reported through the callback instead of
+                    // escaping the worker thread.
                     onLoadComplete(null, ex);
                 }
             });

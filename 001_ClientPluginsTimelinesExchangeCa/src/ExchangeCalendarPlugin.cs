@@ -1,32 +1,24 @@
 using System.Runtime.CompilerServices;
 using System.Xaml.Schema;
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
-using Oblatix.ManicTime.Client.ActivityTimelines;
-using Oblatix.ManicTime.Client.Services.Logging;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Client.Views.DayView;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.Files;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.Plugins;
-using Oblatix.ManicTime.Shared.Reporting.ActivityReport;
-using Oblatix.ManicTime.Validation.Validators;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Reporting.ActivityReport;
 using ManicTime.Application;
-using TimelineEntityFactory = Oblatix.ManicTime.Plugins.Timelines.TimelineEntityFactory;
+using TimelineEntityFactory = Finkit.ManicTime.Plugins.Timelines.TimelineEntityFactory;
 using Microsoft.Extensions.DependencyInjection;
-using Oblatix.ManicTime.Client;
-using Oblatix.ManicTime.Client.Plugins;
-using Oblatix.ManicTime.Client.Common;
-using Oblatix.ManicTime.Plugins.Groups;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.Common;
-using Oblatix.ManicTime.Shared.ExtensionMethods;
-using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Client;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using Microsoft.Extensions.DependencyInjection.Extensions;
-using ManicTime.Core.Infrastructure.DependencyInjection;
 using Microsoft.Identity.Client;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
@@ -41,7 +33,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     {
         #region const values
 
-        private const string ExchangeCalendarNameKey = "ManicTime.Plugin.ExchangeCalendar.Name";
+        internal const string ExchangeCalendarNameKey = "ManicTime.Plugin.ExchangeCalendar.Name";
 
         #endregion
 

@@ -16,6 +16,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 {
     public class Office365CalendarService
     {
+        /// <summary>The calendar service's address: the setting GRAPH_BASE_URI, else the service's own.</summary>
+        private static string GraphBaseUri => Environment.GetEnvironmentVariable("GRAPH_BASE_URI") ?? "https://graph.microsoft.com/v1.0/";
+
         private readonly Office365Authentication _authentication;
         private readonly Office365Credentials _globCredentials;
         private readonly TimelinesMessageClient _timelinesMessageClient;
@@ -38,7 +41,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var suffix =
                 $"$select=subject,start,originalStartTimeZone,end,originalEndTimeZone,location,organizer,attendees,categories&$filter=start/dateTime ge '{from:o}' and end/dateTime lt '{to:o}'";
             var url =
-                $"https://graph.microsoft.com/v1.0/me/calendarView/?{suffix}";
+                $"{GraphBaseUri}me/calendarView/?{suffix}";
 
             var result = await SendAsync(url, timeline).ConfigureAwait(false);
             var json = JToken.Parse(result)["value"];
@@ -49,7 +52,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         public async Task<Office365TimeZoneSetting> GetTimezoneSetting(ExchangeCalendarTimeline timeline = null)
         {
-            const string url = "https://graph.microsoft.com/v1.0/me/mailboxSettings/timeZone/";
+            var url = GraphBaseUri + "me/mailboxSettings/timeZone/";
 
             var result = await SendAsync(url, timeline).ConfigureAwait(false);
 

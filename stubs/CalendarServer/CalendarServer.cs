@@ -1,6 +1,7 @@
 // Stand-in for the calendar servers: one ASP.NET Core program that answers, from a JSON data file,
 // the requests that the calendar parts send. Each answer is computed from the data and the request.
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 
 public static class CalendarServer
 {
@@ -25,6 +26,7 @@ public static class CalendarServer
         });
 
         MapGoogle(app, data["google"]);
+        MapGraph(app, data["graph"]);
         return app;
     }
 
@@ -53,6 +55,34 @@ public static class CalendarServer
                 .Where(e => (timeMin == null || GoogleTime(e["end"], zone) > timeMin) && (timeMax == null || GoogleTime(e["start"], zone) < timeMax))
                 .Select(e => e.DeepClone());
             return Results.Json(new JsonObject { ["items"] = new JsonArray(events.ToArray()) });
+        });
+    }
+
+    /// <summary>
+    /// The mail calendar service (data: graph.timeZone, graph.events, graph.accessToken): the mailbox's time zone, and the calendar view of the events
+    /// whose start is at or after the filter's start and whose end is before its end. Its times are
+    /// UTC date-times without an offset.
+    /// </summary>
+    private static void MapGraph(WebApplication app, JsonNode graph)
+    {
+        // Where the data names the mailbox's token, a request with another token is refused.
+        var me = app.MapGroup("/v1.0/me").AddEndpointFilter(async (context, next) =>
+            graph?["accessToken"] is JsonNode token && context.HttpContext.Request.Headers.Authorization != $"Bearer {token}"
+                ? Results.Unauthorized()
+                : await next(context));
+        me.MapGet("/mailboxSettings/timeZone", () => new JsonObject { ["value"] = (string)graph?["timeZone"] });
+        me.MapGet("/calendarView", (HttpRequest request) =>
+        {
+            var filter = Regex.Match(request.Query["$filter"].ToString(), "^start/dateTime ge '([^']+)' and end/dateTime lt '([^']+)'$");
+            if (!filter.Success)
+            {
+                return Results.BadRequest("$filter must be: start/dateTime ge '<time>' and end/dateTime lt '<time>'");
+            }
+            var (from, to) = (DateTime.Parse(filter.Groups[1].Value), DateTime.Parse(filter.Groups[2].Value));
+            var events = (graph?["events"]?.AsArray() ?? new JsonArray())
+                .Where(e => DateTime.Parse((string)e["start"]["dateTime"]) >= from && DateTime.Parse((string)e["end"]["dateTime"]) < to)
+                .Select(e => e.DeepClone());
+            return Results.Json(new JsonObject { ["value"] = new JsonArray(events.ToArray()) });
         });
     }
 

@@ -44,6 +44,8 @@ namespace Finkit.ManicTime.Shared.Helpers
                 action(item);
             }
         }
+
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action) => items.Each(action);
     }
 }
 

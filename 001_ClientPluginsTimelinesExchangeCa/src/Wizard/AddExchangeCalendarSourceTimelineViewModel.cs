@@ -231,6 +231,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
             if (HasValidToken())
             {
+                AddOrUpdateTimeline();
                 return true;
             }
             else
