@@ -15,11 +15,13 @@ internal sealed class StandInServer : IAsyncDisposable
 
     public string Address { get; }
 
-    public static async Task<StandInServer> Start(string json)
+    /// <summary>With a certificate file, the server makes its certificate and writes it there.</summary>
+    public static async Task<StandInServer> Start(string json, string url = "http://127.0.0.1:0", string certificateFile = null)
     {
         var data = Path.Combine(Directory.CreateTempSubdirectory().FullName, "data.json");
         File.WriteAllText(data, json);
-        var app = CalendarServer.Build(new[] { "--data", data, "--urls", "http://127.0.0.1:0" });
+        var args = new[] { "--data", data, "--urls", url };
+        var app = CalendarServer.Build(certificateFile == null ? args : args.Concat(new[] { "--cert", certificateFile }).ToArray());
         await app.StartAsync();
         return new StandInServer(app, app.Urls.First());
     }

@@ -129,8 +129,8 @@ public static class ExchangeCalendarImporter
 
     /// <summary>
     /// On-premises variant: times are converted to local with ToLocalTime and compared with the
-    /// unshifted from and to; unlike the cloud path, nothing here drops events outside the period,
-    /// only clips them.
+    /// unshifted from and to; as on the cloud path, events outside the period are dropped and the
+    /// others are clipped to it.
     /// </summary>
     private static Activity[] GetEvents(Func<Activity> getNewActivity, Func<Group> getNewGroup, CalendarItemType[] exchangeEvents, DateTime from, DateTime to, TimeSpan dayStartShift)
     {
@@ -150,6 +150,9 @@ public static class ExchangeCalendarImporter
                 // the period.
                 if (from.GetShiftedTime(dayStartShift) != item.Start.ToLocalTime()) continue;
             }
+            // The query window is a day wider on each side: events that start after the period or
+            // end before it are skipped; touching the boundary still counts as overlap.
+            else if (item.Start.ToLocalTime() > to || item.End.ToLocalTime() < from) continue;
 
             var activity = getNewActivity();
             activity.SourceId = item.ItemId.Id;

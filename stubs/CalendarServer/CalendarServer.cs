@@ -3,38 +3,39 @@
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
-public static class CalendarServer
+public static partial class CalendarServer
 {
     public static WebApplication Build(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
         builder.Logging.ClearProviders();
         var data = JsonNode.Parse(File.ReadAllText(builder.Configuration["data"] ?? throw new ArgumentException("--data <file> is required")));
+        if (builder.Configuration["cert"] is string certificateFile)
+        {
+            var certificate = CreateCertificate(certificateFile);
+            builder.WebHost.ConfigureKestrel(kestrel => kestrel.ConfigureHttpsDefaults(https => https.ServerCertificate = certificate));
+        }
         var app = builder.Build();
 
-        // Every request is logged with what it was authorized with; one without a bearer token is refused.
+        // Every request is logged with what it was authorized with.
         app.Use(async (context, next) =>
         {
-            var authorization = context.Request.Headers.Authorization.ToString();
-            Console.WriteLine($"{context.Request.Method} {context.Request.Path}{context.Request.QueryString} authorization: {authorization}");
-            if (!authorization.StartsWith("Bearer ") || authorization.Length <= "Bearer ".Length)
-            {
-                context.Response.StatusCode = StatusCodes.Status401Unauthorized;
-                return;
-            }
+            Console.WriteLine($"{context.Request.Method} {context.Request.Path}{context.Request.QueryString} authorization: {context.Request.Headers.Authorization}");
             await next();
         });
 
         MapGoogle(app, data["google"]);
         MapGraph(app, data["graph"]);
+        MapEws(app, data["ews"]);
         return app;
     }
 
     private static void MapGoogle(WebApplication app, JsonNode google)
     {
         var calendars = google?["calendars"]?.AsArray() ?? new JsonArray();
-        app.MapGet("/calendar/v3/colors", () => new JsonObject { ["calendar"] = google?["colors"]?.DeepClone() });
-        app.MapGet("/calendar/v3/users/me/calendarList", () => new JsonObject
+        var api = app.MapGroup("/calendar/v3").AddEndpointFilter(RequireBearerToken);
+        api.MapGet("/colors", () => new JsonObject { ["calendar"] = google?["colors"]?.DeepClone() });
+        api.MapGet("/users/me/calendarList", () => new JsonObject
         {
             ["items"] = new JsonArray(calendars.Select(calendar =>
             {
@@ -43,7 +44,7 @@ public static class CalendarServer
                 return (JsonNode)entry;
             }).ToArray())
         });
-        app.MapGet("/calendar/v3/calendars/{calendarId}/events", (string calendarId, DateTimeOffset? timeMin, DateTimeOffset? timeMax) =>
+        api.MapGet("/calendars/{calendarId}/events", (string calendarId, DateTimeOffset? timeMin, DateTimeOffset? timeMax) =>
         {
             var calendar = calendars.FirstOrDefault(c => (string)c["id"] == calendarId);
             if (calendar == null)
@@ -58,6 +59,13 @@ public static class CalendarServer
         });
     }
 
+    /// <summary>A request without a bearer token is refused.</summary>
+    private static async ValueTask<object> RequireBearerToken(EndpointFilterInvocationContext context, EndpointFilterDelegate next)
+    {
+        var authorization = context.HttpContext.Request.Headers.Authorization.ToString();
+        return authorization.StartsWith("Bearer ") && authorization.Length > "Bearer ".Length ? await next(context) : Results.Unauthorized();
+    }
+
     /// <summary>
     /// The mail calendar service (data: graph.timeZone, graph.events, graph.accessToken): the mailbox's time zone, and the calendar view of the events
     /// whose start is at or after the filter's start and whose end is before its end. Its times are
@@ -66,7 +74,7 @@ public static class CalendarServer
     private static void MapGraph(WebApplication app, JsonNode graph)
     {
         // Where the data names the mailbox's token, a request with another token is refused.
-        var me = app.MapGroup("/v1.0/me").AddEndpointFilter(async (context, next) =>
+        var me = app.MapGroup("/v1.0/me").AddEndpointFilter(RequireBearerToken).AddEndpointFilter(async (context, next) =>
             graph?["accessToken"] is JsonNode token && context.HttpContext.Request.Headers.Authorization != $"Bearer {token}"
                 ? Results.Unauthorized()
                 : await next(context));

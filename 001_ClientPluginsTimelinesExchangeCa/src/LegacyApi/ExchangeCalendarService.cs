@@ -13,9 +13,8 @@ public class ExchangeCalendarService
                                                                  DateTime from,
                                                                  DateTime to)
     {
-        // The endpoint is fixed, so this client only ever talks to the hosted Office 365 EWS
-        // service.
-        var url = new Uri("https://smtp.office365.com/EWS/Exchange.asmx");
+        // The endpoint is the setting EWS_URL, else the hosted Office 365 EWS service.
+        var url = new Uri(Environment.GetEnvironmentVariable("EWS_URL") ?? "https://smtp.office365.com/EWS/Exchange.asmx");
 
         var binding = new BasicHttpBinding();
         binding.Security.Mode = BasicHttpSecurityMode.Transport;
