@@ -78,17 +78,17 @@ public static class ExchangeCalendarImporter
                 if (from.GetShiftedTime(dayStartShift) != item.start.dateTime) continue;
             }
 
-            // The offset is taken at the event start and reused for the end, so an event crossing
-            // a daylight saving change gets the start's offset at both ends.
+            // Each end takes the offset in force at its own time, so an event crossing a daylight
+            // saving change keeps its local times at both ends.
             var itemStart = tzInfo.GetUtcOffset(item.start.dateTime);
+            var itemEnd = tzInfo.GetUtcOffset(item.end.dateTime);
 
             var itemStartTime = new DateTimeOffset(item.start.dateTime.Add(itemStart), itemStart);
-            var itemEndTime = new DateTimeOffset(item.end.dateTime.Add(itemStart), itemStart);
+            var itemEndTime = new DateTimeOffset(item.end.dateTime.Add(itemEnd), itemEnd);
 
-            // The period bounds take the event's offset so the comparisons below and the clipping
-            // use one offset.
-            var fromDt = new DateTimeOffset(from.GetShiftedTime(dayStartShift), itemStartTime.Offset);
-            var toDt = new DateTimeOffset(to.GetShiftedTime(dayStartShift), itemStartTime.Offset);
+            // The period bounds are mailbox times, each with the offset in force at that time.
+            var fromDt = new DateTimeOffset(from.GetShiftedTime(dayStartShift), tzInfo.GetUtcOffset(from.GetShiftedTime(dayStartShift)));
+            var toDt = new DateTimeOffset(to.GetShiftedTime(dayStartShift), tzInfo.GetUtcOffset(to.GetShiftedTime(dayStartShift)));
             if (item.isAllDay == false)
             {
                 // Events that start after the period or end before it are skipped; touching the

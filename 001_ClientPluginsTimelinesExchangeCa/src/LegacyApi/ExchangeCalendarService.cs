@@ -40,7 +40,18 @@ public class ExchangeCalendarService
         calendarView.MaxEntriesReturned = 100;
         calendarView.MaxEntriesReturnedSpecified = true;
 
-        return FindCalendarItems(client, calendarView);
+        // The client is closed after the request, or aborted when the request fails.
+        try
+        {
+            var items = FindCalendarItems(client, calendarView);
+            client.Close();
+            return items;
+        }
+        catch
+        {
+            client.Abort();
+            throw;
+        }
     }
 
     private static IEnumerable<CalendarItemType> FindCalendarItems(ExchangeServicePortTypeClient client,
