@@ -46,8 +46,8 @@ public class GoogleCalendarTests
         $"{new DateTimeOffset(DateTime.Parse(start + "Z").ToLocalTime()):yyyy-MM-dd HH:mm zzz} - {new DateTimeOffset(DateTime.Parse(end + "Z").ToLocalTime()):yyyy-MM-dd HH:mm zzz} | {group} | {name}";
 
     [Fact]
-    // The day keeps the chosen calendars' timed events that start at or after its start and end
-    // before its end, each under its calendar's group and colour; search walks the days backwards.
+    // The day keeps the chosen calendars' timed events that overlap it, clipped to it, each under
+    // its calendar's group and colour; search walks the days backwards.
     public async Task DayViewAndSearchReadTheChosenCalendarsFromTheServerAndAStoppedServerGivesAnError()
     {
         var root = DataRootWithToken("k1");
@@ -60,14 +60,19 @@ public class GoogleCalendarTests
             {
                 Line("2026-12-14 09:00", "2026-12-14 09:15", "Work #A4BDFC", "Standup (Room 2)"),
                 Line("2026-12-14 00:00", "2026-12-14 01:00", "Work #A4BDFC", "Early"),
+                Line("2026-12-14 23:00", "2026-12-15 00:00", "Work #A4BDFC", "Late"),
+                Line("2026-12-14 00:00", "2026-12-14 00:30", "Work #A4BDFC", "Across"),
                 Line("2026-12-14 19:00", "2026-12-14 21:00", "Home #7AE7BF", "Dinner"),
             }, Run(root, new[] { "dayview", GoogleCalendarPlugin.TimelineTypeName, "2026-12-14" }.Concat(timeline).ToArray()));
 
             Assert.Equal(new[]
             {
+                Line("2026-12-14 23:00", "2026-12-15 00:00", "Work #A4BDFC", "Late"),
                 Line("2026-12-14 19:00", "2026-12-14 21:00", "Home #7AE7BF", "Dinner"),
                 Line("2026-12-14 09:00", "2026-12-14 09:15", "Work #A4BDFC", "Standup (Room 2)"),
                 Line("2026-12-14 00:00", "2026-12-14 01:00", "Work #A4BDFC", "Early"),
+                Line("2026-12-14 00:00", "2026-12-14 00:30", "Work #A4BDFC", "Across"),
+                Line("2026-12-13 23:30", "2026-12-14 00:00", "Work #A4BDFC", "Across"),
                 Line("2026-12-13 16:00", "2026-12-13 17:00", "Home #7AE7BF", "Dentist"),
                 Line("2026-12-12 14:00", "2026-12-12 15:00", "Work #A4BDFC", "Review"),
             }, Run(root, new[] { "search", GoogleCalendarPlugin.TimelineTypeName, "2026-12-12", "2026-12-14" }.Concat(timeline).ToArray()));

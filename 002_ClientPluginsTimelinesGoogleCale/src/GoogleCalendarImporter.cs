@@ -36,10 +36,10 @@ public class GoogleCalendarImporter
             group.SourceId = a.Id;
             group.DisplayName = a.Title;
             group.DisplayKey = group.DisplayName;
-            // Keeps timed events that start at or after the start of the first day and end before
-            // the start of the last day, both shifted by the configured day start.
-            return a.CalendarEvents.Where(a => !a.IsAllDay && a.StartTime >= from.AsStartDate(dayStartShift) &&
-            a.EndTime < to.AsStartDate(dayStartShift)).Select(a =>
+            // Keeps timed events that overlap the window from the start of the first day to the
+            // start of the last day, both shifted by the configured day start.
+            return a.CalendarEvents.Where(a => !a.IsAllDay && a.EndTime > from.AsStartDate(dayStartShift) &&
+            a.StartTime < to.AsStartDate(dayStartShift)).Select(a =>
             {
                 Activity activity = createActivity();
                 activity.SourceId = a.Id;

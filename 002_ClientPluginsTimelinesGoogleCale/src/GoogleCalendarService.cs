@@ -40,7 +40,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         public async Task GetColors(string timelineKey)
         {
             var creds = await GetCredentialsAsync(timelineKey, CancellationToken.None);
-            var calendarService = new CalendarService(new BaseClientService.Initializer
+            using var calendarService = new CalendarService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = creds,
                 ApplicationName       = "Finkit.Google.Calendar"
@@ -92,7 +92,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             if (CalendarColors == null)
                 await GetColors(timelineKey);
             var creds = await GetCredentialsAsync(timelineKey, CancellationToken.None);
-            var service = new CalendarService(new BaseClientService.Initializer
+            using var service = new CalendarService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = creds,
                 ApplicationName       = "Finkit.Google.Calendar"
@@ -144,7 +144,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
         {
             var credential = await GetCredentialsAsync(timelineKey, CancellationToken.None);
-            var service = new CalendarService(new BaseClientService.Initializer
+            using var service = new CalendarService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = credential,
                 ApplicationName = "Finkit.Google.Calendar"

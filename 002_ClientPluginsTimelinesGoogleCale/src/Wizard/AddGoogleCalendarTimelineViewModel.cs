@@ -147,8 +147,15 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                     : State.EditedTimeline.DisplayName;
 
                 // Editing skips sign-in, so the list is fetched here with the stored key and its
-                // saved calendars pre-ticked.
-                await FetchCalendarList();
+                // saved calendars pre-ticked; a failed fetch is shown through Error.
+                try
+                {
+                    await FetchCalendarList();
+                }
+                catch (Exception error)
+                {
+                    Error = error;
+                }
             }
 
             // Sign-in is only offered for a new timeline.
@@ -157,6 +164,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         private async void OnAuthorize()
         {
+            // A new attempt starts without the error of an earlier one.
+            this.error = null;
             try
             {
                 IsRefreshing = true;
@@ -264,9 +273,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             // The timeline is refreshed every minute, both when added and when edited.
             timeline.UpdateInterval = TimeSpan.FromMinutes(1);
 
-            // Assumes the calendar list was fetched; with no ticked calendar the timeline is
-            // neither added nor updated.
-            var items = CalendarList.Where(item => item.IsChecked).ToArray();
+            // A calendar list that could not be fetched has no ticked calendar; with none the
+            // timeline is neither added nor updated.
+            var items = (CalendarList ?? new GoogleCalendarListItem[0]).Where(item => item.IsChecked).ToArray();
 
             if (!items.Any())
             {
