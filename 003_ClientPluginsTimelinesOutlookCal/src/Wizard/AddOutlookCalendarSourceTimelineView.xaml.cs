@@ -26,7 +26,7 @@ public partial class AddOutlookCalendarSourceTimelineView : WizardView
     {
         if (sender is CheckBox checkBox && checkBox.DataContext is OutlookCalendarModelItem item)
         {
-            item.IsChecked = true;
+            item.IsChecked = checkBox.IsChecked == true;
         }
     }
 }

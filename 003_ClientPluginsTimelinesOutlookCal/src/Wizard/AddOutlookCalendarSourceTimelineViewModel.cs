@@ -204,6 +204,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 newTimeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 300 : int.Parse(UpdateInterval));
 
                 newTimeline.SourceAddress = "";
+                newTimeline.UseCategories = UseCategories;
+                newTimeline.OutlookCalendars = outlookCalendars;
 
                 if (State.EditedTimeline == null)
                 {
@@ -213,8 +215,6 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                         Clock.Now.Invoke().Date, Clock.Now.Invoke().AddDays(0).Date,
                         globalAppSettings.GetSnapshot().GetDayStartShift());
 
-                    newTimeline.UseCategories = UseCategories;
-                    newTimeline.OutlookCalendars = outlookCalendars;
                     State.AddTimeline(newTimeline);
                 }
                 else
