@@ -122,7 +122,7 @@ public partial class DocumentSocketServer
         }
         else if (documentType == Strings.File)
         {
-            documentGroupName = Path.GetFileName(documentName);
+            documentGroupName = Path.GetDirectoryName(documentName);
         }
         else
         {
