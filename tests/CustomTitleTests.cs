@@ -26,6 +26,9 @@ public class CustomTitleTests
 
         Assert.True(Raised(() => File.WriteAllText(file, "a")), "created");
         Assert.True(Raised(() => File.AppendAllText(file, "b")), "changed");
+        var temporary = Path.Combine(folder, "rules.tmp");
+        File.WriteAllText(temporary, "saved");
+        Assert.True(Raised(() => File.Move(temporary, file, true)), "saved through a temporary file");
         Assert.True(Raised(() => File.Move(file, Path.Combine(folder, "old.txt"))), "renamed away");
         Assert.True(Raised(() => File.WriteAllText(file, "c")), "created again");
         Assert.True(Raised(() => File.Delete(file)), "deleted");

@@ -100,12 +100,14 @@ namespace Plugins.CustomTitle
 
         private void OnFileSystemEvent(object source, RenamedEventArgs e)
         {
-            // Handles three cases: the folder is renamed away while the file still exists, a
-            // folder is renamed to the watched name and contains the file, or the file itself is
-            // renamed away.
+            // Handles four cases: the folder is renamed away while the file still exists, a
+            // folder is renamed to the watched name and contains the file, the file itself is
+            // renamed away, or another file is renamed to the watched name (a save through a
+            // temporary file).
             if (string.Compare(e.OldFullPath, _filePrentDirectory, StringComparison.CurrentCultureIgnoreCase) == 0 && File.Exists(Path.Combine(e.FullPath, _fileName))
                 || string.Compare(e.FullPath, _filePrentDirectory, StringComparison.CurrentCultureIgnoreCase) == 0 && File.Exists(Path.Combine(e.FullPath, _fileName))
-                || string.Compare(e.OldFullPath, _filePath, StringComparison.CurrentCultureIgnoreCase) == 0)
+                || string.Compare(e.OldFullPath, _filePath, StringComparison.CurrentCultureIgnoreCase) == 0
+                || string.Compare(e.FullPath, _filePath, StringComparison.CurrentCultureIgnoreCase) == 0)
             {
                 OnChanged();
             }
