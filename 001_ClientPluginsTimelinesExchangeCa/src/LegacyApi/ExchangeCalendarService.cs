@@ -68,7 +68,7 @@ public class ExchangeCalendarService
         // into subfolders, because the traversal is Shallow.
         findItemType.ParentFolderIds = new DistinguishedFolderIdType[] {new DistinguishedFolderIdType()};
         ((DistinguishedFolderIdType) findItemType.ParentFolderIds[0]).Id = DistinguishedFolderIdNameType.calendar;
-        findItemType.Item = (calendarView);
+        findItemType.Item = calendarView;
 
         var findResults = client.FindItem(new FindItemRequest(null, null, null, null,
             DateTimePrecisionType.Seconds, null, findItemType));
@@ -89,7 +89,6 @@ public class ExchangeCalendarService
 
         // Cast is lazy; a non-calendar item in the results throws only when the caller enumerates
         // the sequence.
-        var calendarItems = folder.Items.Cast<CalendarItemType>();
-        return calendarItems;
+        return folder.Items.Cast<CalendarItemType>();
     }
 }

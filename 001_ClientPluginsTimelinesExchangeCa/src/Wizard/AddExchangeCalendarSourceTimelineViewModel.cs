@@ -182,7 +182,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
                 // The call fetches only today's date, both as start and end, so it succeeds as a
                 // sign-in check without pulling a wide range. The result is not used.
-                var r = await office365CalenderService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
+                await office365CalenderService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
 
                 IsAuthSuccess = true;
             }
@@ -224,7 +224,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         {
             // An empty or non-integer interval is silently reset to "15" rather than rejected.
             // This differs from the constructor default of "60".
-            if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out var def))
+            if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out _))
             {
                 UpdateInterval = "15";
             }
