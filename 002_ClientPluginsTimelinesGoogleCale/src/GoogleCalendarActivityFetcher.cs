@@ -46,8 +46,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     () => timelineEntityFactory.Create<Group>(timeline),
                     () => timelineEntityFactory.Create<Activity>(timeline),
                     ((GoogleCalendarTimeline) timeline).CalendarsToShow,
-                    date.AsStartDateTime((TimeSpan) dayStartShift),
-                    (date + 1).AsStartDateTime((TimeSpan) dayStartShift));
+                    date.AsStartDateTime(dayStartShift),
+                    (date + 1).AsStartDateTime(dayStartShift));
 
                 // Ordering is only within one day; together with the backward walk, output runs
                 // latest-ending first across the whole range.

@@ -27,32 +27,32 @@ public class GoogleCalendarImporter
     public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
     {
         // Result waits synchronously on the fetch, so this method must run off the UI thread.
-        return _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result.SelectMany(a =>
+        return _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result.SelectMany(calendar =>
         {
             // Only pay attention to non all day events for now.
             var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
             var group = createGroup();
-            group.Color = a.Color;
-            group.SourceId = a.Id;
-            group.DisplayName = a.Title;
+            group.Color = calendar.Color;
+            group.SourceId = calendar.Id;
+            group.DisplayName = calendar.Title;
             group.DisplayKey = group.DisplayName;
             // Keeps timed events that overlap the window from the start of the first day to the
             // start of the last day, both shifted by the configured day start.
-            return a.CalendarEvents.Where(a => !a.IsAllDay && a.EndTime > from.AsStartDate(dayStartShift) &&
-            a.StartTime < to.AsStartDate(dayStartShift)).Select(a =>
+            return calendar.CalendarEvents.Where(calendarEvent => !calendarEvent.IsAllDay && calendarEvent.EndTime > from.AsStartDate(dayStartShift) &&
+            calendarEvent.StartTime < to.AsStartDate(dayStartShift)).Select(calendarEvent =>
             {
                 Activity activity = createActivity();
-                activity.SourceId = a.Id;
-                activity.DisplayName = a.Summary + (string.IsNullOrEmpty(a.Location) ? "" : $" ({a.Location})");
-                activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(a.Description);
-                activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(a.Description);
+                activity.SourceId = calendarEvent.Id;
+                activity.DisplayName = calendarEvent.Summary + (string.IsNullOrEmpty(calendarEvent.Location) ? "" : $" ({calendarEvent.Location})");
+                activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(calendarEvent.Description);
+                activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(calendarEvent.Description);
                 activity.Group = group;
-                if (!a.IsAllDay)
+                if (!calendarEvent.IsAllDay)
                 {
                     // Clamps each event to the requested window, so an event reaching outside it
                     // is cut at from or to.
-                    activity.StartTime = from > a.StartTime ? from : a.StartTime;
-                    activity.EndTime = to < a.EndTime ? to : a.EndTime;
+                    activity.StartTime = from > calendarEvent.StartTime ? from : calendarEvent.StartTime;
+                    activity.EndTime = to < calendarEvent.EndTime ? to : calendarEvent.EndTime;
                 }
                 else
                 {

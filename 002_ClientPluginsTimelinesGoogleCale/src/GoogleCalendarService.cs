@@ -20,15 +20,15 @@ namespace ClientPlugins.Timelines.GoogleCalendar
     public class GoogleCalendarService
     {
         private readonly FileDataStore _store;
-        private readonly string         _mSig;
-        private readonly string         _cId;
+        private readonly string         _clientSecret;
+        private readonly string         _clientId;
 
         public IDictionary<string, ColorDefinition> CalendarColors { get; set; }
 
         public GoogleCalendarService(string keyPath)
         {
-            _mSig   = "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";
-            _cId    = "1057315030062-bsuki8k8nmp6ipf50buu688l3v2fgqt5.apps.googleusercontent.com";
+            _clientSecret = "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";
+            _clientId     = "1057315030062-bsuki8k8nmp6ipf50buu688l3v2fgqt5.apps.googleusercontent.com";
             // The true flag makes keyPath a full folder path rather than a name under the user's
             // application data folder.
             _store = new FileDataStore(keyPath, true);
@@ -57,18 +57,16 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             {
                 // The timeline key is the user key in the token store, so each timeline keeps its
                 // own stored token and consent. Only read-only calendar access is requested.
-                var creds = await GoogleWebAuthorizationBroker.AuthorizeAsync(
+                return await GoogleWebAuthorizationBroker.AuthorizeAsync(
                     new ClientSecrets
                     {
-                        ClientId     = _cId,
-                        ClientSecret = _mSig
+                        ClientId     = _clientId,
+                        ClientSecret = _clientSecret
                     },
                     new[] { CalendarService.Scope.CalendarReadonly },
                     timelineKey,
                     cancellationToken,
                     _store).ConfigureAwait(false);
-
-                return creds;
             }
             catch (ArgumentException)
             {
@@ -101,9 +99,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var groups  = new List<CalendarGroup>();
             var calList = await service.CalendarList.List().ExecuteAsync();
             // A null calendarIds selects every calendar in the list; an empty array selects none.
-            var calNames = calList.Items.Where((c) => calendarIds?.Contains(c.Id) ?? true);
+            var selectedCalendars = calList.Items.Where((c) => calendarIds?.Contains(c.Id) ?? true);
             
-            foreach (var calEntry in calNames)
+            foreach (var calEntry in selectedCalendars)
             {
                 // Calendars are queried one after another, one request each; the groups keep the
                 // calendar list order.
@@ -119,8 +117,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 groups.Add(cal);
             }
 
-            var calendarGroups = groups.ToArray();
-            return calendarGroups;
+            return groups.ToArray();
         }
 
         /// <summary>
@@ -128,14 +125,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         /// </summary>
         public async Task<Events> GetCalendarEvents(CalendarService service, string calendarId, DateTime from, DateTime to)
         {
-            var x = service.Events.List(calendarId);
-            x.TimeMin = from;
-            x.TimeMax = to;
+            var request = service.Events.List(calendarId);
+            request.TimeMin = from;
+            request.TimeMax = to;
             // This expands recurring events into their single instances inside the range, so each
             // occurrence comes back as its own event.
-            x.SingleEvents = true;
-            var events = await x.ExecuteAsync();
-            return events;
+            request.SingleEvents = true;
+            return await request.ExecuteAsync();
         }
 
         /// <summary>
@@ -153,23 +149,20 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var calList = await service.CalendarList.List().ExecuteAsync();
 
             // Every calendar starts unchecked, so the user chooses which ones to follow.
-            var reminders = calList.Items.Select(AsGoogleCalendarListItem).ToArray();
-            return reminders;
+            return calList.Items.Select(AsGoogleCalendarListItem).ToArray();
         }
 
-        private MColor ConvertColor(int a)
+        private MColor ConvertColor(int argb)
         {
             // This unpacks a packed ARGB integer into its channels. For example, 0xFF336699 gives
             // A=255, R=51, G=102, B=153.
-            var col = DColor.FromArgb(a);
-            var mcol = MColor.FromArgb(col.A, col.R, col.G, col.B);
-
-            return mcol;
+            var col = DColor.FromArgb(argb);
+            return MColor.FromArgb(col.A, col.R, col.G, col.B);
         }
         
         private GoogleCalendarListItem AsGoogleCalendarListItem(CalendarListEntry calendarListEntry)
         {
-            var calendar = new GoogleCalendarListItem
+            return new GoogleCalendarListItem
             {
                 IsChecked       = false,
                 Summary         = calendarListEntry.Summary,
@@ -177,8 +170,6 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 Description     = calendarListEntry.Description,
                 BackgroundColor = new MSColor(ConvertColor(calendarListEntry.BackgroundColor.ToArgb())),
             };
-
-            return calendar;
         }
     }
 }

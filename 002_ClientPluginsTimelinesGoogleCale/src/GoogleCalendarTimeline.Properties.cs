@@ -10,14 +10,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             get { return GetPropertyValueOrDefault<int>(nameof(GroupColor)); }
             // Stored under the property name in the shared Properties bag, so renaming GroupColor
             // orphans saved values.
-            set { ((IDictionary<string, object>)Properties)[nameof(GroupColor)] = value; }
+            set { Properties[nameof(GroupColor)] = value; }
         }
 
         public string[] CalendarsToShow
         {
             // Yields the default, null, when never set; callers must handle a null array.
             get { return GetPropertyValueOrDefault<string[]>(nameof(CalendarsToShow)); }
-            set { ((IDictionary<string, object>)Properties)[nameof(CalendarsToShow)] = value; }
+            set { Properties[nameof(CalendarsToShow)] = value; }
         }
     }
 }
