@@ -24,11 +24,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             {
                 var ns = outlook.GetType().InvokeMember("GetNamespace", System.Reflection.BindingFlags.InvokeMethod, null, outlook, new object[] { "mapi" });
 
-                var folder = ns.GetType().InvokeMember("Folders", System.Reflection.BindingFlags.GetProperty, null, ns, new object[] { });
+                var folders = ns.GetType().InvokeMember("Folders", System.Reflection.BindingFlags.GetProperty, null, ns, new object[] { });
 
-                FolderWalker(folderlist, String.Empty, folder, 0);
+                FolderWalker(folderlist, String.Empty, folders, 0);
                 Marshal.ReleaseComObject(ns);
-                Marshal.ReleaseComObject(folder);
+                Marshal.ReleaseComObject(folders);
             }
             finally
             {
@@ -44,9 +44,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// at any depth, and under other folders only at depth 0 and 1, which limits the walk
         /// through mail trees.
         /// </summary>
-        static void FolderWalker(List<OutlookCalendarFolder> folderlist, string ParentFolderName, object Node, int iDepth)
+        static void FolderWalker(List<OutlookCalendarFolder> folderlist, string parentFolderName, object folders, int depth)
         {
-            object currentFolder = Invoke(Node, "GetFirst", BindingFlags.InvokeMethod);
+            object currentFolder = Invoke(folders, "GetFirst", BindingFlags.InvokeMethod);
 
             while (currentFolder != null)
             {
@@ -63,17 +63,17 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                         folderlist.Add(new OutlookCalendarFolder()
                         {
-                            Name = String.IsNullOrEmpty(ParentFolderName) ? name.ToString() : ParentFolderName + @"\" + (name == null ? null : name.ToString()),
+                            Name = String.IsNullOrEmpty(parentFolderName) ? name.ToString() : parentFolderName + @"\" + (name == null ? null : name.ToString()),
                             Id = id.ToString()
                         });
                     }
-                    var Folders = Invoke(currentFolder, "Folders", BindingFlags.GetProperty);
+                    var subfolders = Invoke(currentFolder, "Folders", BindingFlags.GetProperty);
 
-                    if ((int)foldertype == 1 || iDepth <= 1)
+                    if ((int)foldertype == 1 || depth <= 1)
                     {
-                        FolderWalker(folderlist, String.IsNullOrEmpty(ParentFolderName) ? name.ToString() : ParentFolderName + @"\" + (name == null ? null : name.ToString()), Folders, iDepth + 1);
+                        FolderWalker(folderlist, String.IsNullOrEmpty(parentFolderName) ? name.ToString() : parentFolderName + @"\" + (name == null ? null : name.ToString()), subfolders, depth + 1);
                     }
-                    Marshal.ReleaseComObject(Folders);
+                    Marshal.ReleaseComObject(subfolders);
                 }
                 catch (Exception e)
                 {
@@ -84,7 +84,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     Marshal.ReleaseComObject(currentFolder);
                     // Advancing in finally keeps the loop moving after an error; if GetNext itself
                     // throws, the walk of this level ends with that exception.
-                    currentFolder = Invoke(Node, "GetNext", BindingFlags.InvokeMethod);
+                    currentFolder = Invoke(folders, "GetNext", BindingFlags.InvokeMethod);
                 }
             }
         }
@@ -93,9 +93,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// Late-bound COM call by name, so no Outlook interop assembly is needed; member names and
         /// argument types are only checked at run time.
         /// </summary>
-        private static object Invoke(object thisObject, string sMethod, BindingFlags bFlags, params object[] parameters)
+        private static object Invoke(object thisObject, string methodName, BindingFlags bindingFlags, params object[] parameters)
         {
-            return thisObject.GetType().InvokeMember(sMethod, bFlags, null, thisObject, parameters);
+            return thisObject.GetType().InvokeMember(methodName, bindingFlags, null, thisObject, parameters);
         }
     }
 }

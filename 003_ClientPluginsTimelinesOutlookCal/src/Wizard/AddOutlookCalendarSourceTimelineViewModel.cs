@@ -151,10 +151,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             if (State.EditedTimeline != null)
             {
-                var existingCalendarColor = ((OutlookCalendarTimeline)State.EditedTimeline).OutlookCalendars.SingleOrDefault(o => o.OutlookCalendarId == calendarId);
-                if (existingCalendarColor != null)
+                var existingCalendar = ((OutlookCalendarTimeline)State.EditedTimeline).OutlookCalendars.SingleOrDefault(o => o.OutlookCalendarId == calendarId);
+                if (existingCalendar != null)
                 {
-                    return existingCalendarColor.Color;
+                    return existingCalendar.Color;
                 }
             }
 
@@ -182,12 +182,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             try
             {
-                var outlookCalendars = OutlookCalendars.Where(item => item.IsChecked).Select(obj =>
+                var outlookCalendars = OutlookCalendars.Where(item => item.IsChecked).Select(item =>
                    new OutlookCalendar
                    {
-                       Name = obj.OutlookCalendarFolder.Name,
-                       OutlookCalendarId = obj.OutlookCalendarFolder.Id,
-                       Color = GetColor(obj.OutlookCalendarFolder.Id)
+                       Name = item.OutlookCalendarFolder.Name,
+                       OutlookCalendarId = item.OutlookCalendarFolder.Id,
+                       Color = GetColor(item.OutlookCalendarFolder.Id)
                    }).ToList();
 
                 if (outlookCalendars.Count() == 0)
@@ -212,7 +212,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                     OutlookCalendarImporter.GetEvents(outlookCalendars, UseCategories,
                         () => timelineEntityFactory.Create<Group>(newTimeline),
                         () => timelineEntityFactory.Create<Activity>(newTimeline),
-                        Clock.Now.Invoke().Date, Clock.Now.Invoke().AddDays(0).Date,
+                        Clock.Now.Invoke().Date, Clock.Now.Invoke().Date,
                         globalAppSettings.GetSnapshot().GetDayStartShift());
 
                     State.AddTimeline(newTimeline);
