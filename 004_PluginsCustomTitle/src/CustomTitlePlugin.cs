@@ -130,15 +130,12 @@ public class CustomTitlePluginServiceConfigurator : ManicTime.IServiceConfigurat
 
     public void ConfigureServices(IServiceCollection services)
     {
-        CustomTitleRetreiver customTitleRetreiver = default!;
         JumpListRecentFileRetriever jumpListRecentFileRetriever = new();
-        {
-            customTitleRetreiver = new CustomTitleRetreiver(pluginContext.AssemblyDir, pluginContext.ContentDir, jumpListRecentFileRetriever);
-            // The same instance is registered under the interface and its own type, so the plugin
-            // and the host share one retriever.
-            services.AddSingleton<IDocumentRetreiver>(customTitleRetreiver);
-            services.AddSingleton(customTitleRetreiver);
-            services.AddSingleton(jumpListRecentFileRetriever);
-        }
+        var customTitleRetreiver = new CustomTitleRetreiver(pluginContext.AssemblyDir, pluginContext.ContentDir, jumpListRecentFileRetriever);
+        // The same instance is registered under the interface and its own type, so the plugin
+        // and the host share one retriever.
+        services.AddSingleton<IDocumentRetreiver>(customTitleRetreiver);
+        services.AddSingleton(customTitleRetreiver);
+        services.AddSingleton(jumpListRecentFileRetriever);
     }
 }
