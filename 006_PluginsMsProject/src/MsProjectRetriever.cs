@@ -14,8 +14,7 @@ namespace Plugins.MsProject
 
         protected override bool CheckForProcess(ApplicationInfo application)
         {
-            var ret = string.Equals(application.ProcessName, "winproj", StringComparison.OrdinalIgnoreCase);
-            return ret;
+            return string.Equals(application.ProcessName, "winproj", StringComparison.OrdinalIgnoreCase);
         }
 
         protected override DocumentInfo GetDocumentInfo(ApplicationInfo application) => GetDocumentInfoInternal();

@@ -88,20 +88,19 @@ public partial class DocumentSocketServer
         return ToDocument(instance);
     }
 
-    private static string ExtractDocument(string s, string documentType)
+    private static string ExtractDocument(string document, string documentType)
     {
         if (documentType != Strings.Link)
         {
-            return s;
+            return document;
         }
-        var uri = UrlHelper.ExtractUrl(s);
+        var uri = UrlHelper.ExtractUrl(document);
         if (uri == null)
         {
             return null;
         }
 
-        var document = uri.ToString();
-        return document;
+        return uri.ToString();
     }
 
     private static string ExtractGroup(
