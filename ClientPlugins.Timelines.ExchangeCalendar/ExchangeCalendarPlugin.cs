@@ -23,7 +23,7 @@ using Microsoft.Identity.Client;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
-    #region ExchangeCalendarLoaderPlugin class
+    #region ExchangeCalendarPlugin class
     /// <summary>
     /// ExchangeCalendar loader class
     /// Contains object factories for managing activities and day view-related objects
@@ -100,5 +100,5 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             );
         }
     }
-    #endregion ExchangeCalendarLoaderPlugin class
+    #endregion ExchangeCalendarPlugin class
 }

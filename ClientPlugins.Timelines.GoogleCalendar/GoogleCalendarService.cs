@@ -13,7 +13,7 @@ using Google.Apis.Services;
 using Google.Apis.Util.Store;
 using DColor = System.Drawing.Color;
 using MColor = System.Windows.Media.Color;
-using MSColor = System.Windows.Media.SolidColorBrush;
+using MBrush = System.Windows.Media.SolidColorBrush;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
@@ -168,7 +168,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 Summary         = calendarListEntry.Summary,
                 Id              = calendarListEntry.Id,
                 Description     = calendarListEntry.Description,
-                BackgroundColor = new MSColor(ConvertColor(calendarListEntry.BackgroundColor.ToArgb())),
+                BackgroundColor = new MBrush(ConvertColor(calendarListEntry.BackgroundColor.ToArgb())),
             };
         }
     }
